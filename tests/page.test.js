@@ -1,0 +1,21 @@
+const test = require('node:test');
+const assert = require('node:assert');
+const fs = require('node:fs');
+const path = require('node:path');
+const { chromium } = require('playwright-core');
+
+test('page imports CSV, keeps the edit as a draft and exports it', async (t) => {
+  const browser = await chromium.launch({
+    executablePath: '/usr/bin/chromium',
+    args: ['--no-sandbox', '--disable-background-networking', '--disable-component-update', '--disable-sync'],
+  });
+  t.after(() => browser.close());
+  const page = await browser.newPage();
+  await page.goto('file://' + path.resolve('src/desktop.html'));
+  const csv = 'ФИО,Должность,Отдел\r\n"Иванов, ""Иван""",Инженер,ИТ\r\nПетрова,Бухгалтер,Финансы\r\n';
+  await page.setInputFiles('#import', { name: 'in.csv', mimeType: 'text/csv', buffer: Buffer.from(csv) });
+  await page.locator('td', { hasText: 'Петрова' }).fill('Сидорова');
+  await page.reload();
+  const [download] = await Promise.all([page.waitForEvent('download'), page.click('#export')]);
+  assert.strictEqual(fs.readFileSync(await download.path(), 'utf8'), csv.replace('Петрова', 'Сидорова'));
+});
