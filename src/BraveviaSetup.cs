@@ -60,15 +60,16 @@ internal class BraveviaSetup
 
             string uninstallCommand = Path.Combine(installDir, "uninstall.cmd");
             // The script removes only the shortcuts, the registry entry and the page. The folder
-            // and the script itself stay.
+            // and the script itself stay. The desktop shortcut is deleted where it was made, which may
+            // be a redirected folder; cmd reads the script in the OEM code page.
             File.WriteAllText(uninstallCommand,
                 "@echo off\r\n" +
-                "del /f /q \"%USERPROFILE%\\Desktop\\Bravevia Desktop.lnk\" 2>nul\r\n" +
+                "del /f /q \"" + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Bravevia Desktop.lnk").Replace(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "%USERPROFILE%") + "\" 2>nul\r\n" +
                 "del /f /q \"%APPDATA%\\Microsoft\\Windows\\Start Menu\\Programs\\Bravevia Desktop.lnk\" 2>nul\r\n" +
                 "reg delete \"HKCU\\Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\BraveviaDesktop\" /f >nul 2>nul\r\n" +
                 "del /f /q \"%LOCALAPPDATA%\\BraveviaDesktop\\desktop.html\" 2>nul\r\n" +
                 "echo Bravevia Desktop removed. Existing browser drafts were not deleted.\r\n",
-                System.Text.Encoding.ASCII);
+                System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
 
             // Per-user key, so no elevation is needed. If CreateSubKey returns null, the entry is
             // skipped without error.
