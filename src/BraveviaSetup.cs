@@ -36,7 +36,7 @@ internal class BraveviaSetup
             string browser = File.Exists(chrome) ? chrome : File.Exists(edge) ? edge : null;
             // The file URI escapes spaces in the profile path, and the quotes keep --app as one
             // argument.
-            string target2 = new Uri(htmlPath).AbsoluteUri;
+            string pageUrl = new Uri(htmlPath).AbsoluteUri;
             Type shellType = Type.GetTypeFromProgID("WScript.Shell");
             if (shellType == null) throw new Exception("Windows shortcuts service is not available.");
             dynamic shell = Activator.CreateInstance(shellType);
@@ -52,7 +52,7 @@ internal class BraveviaSetup
                 link.Description = "Bravevia: local employee-table editor";
                 if (browser != null)
                 {
-                    link.Arguments = "--app=" + '"' + target2 + '"';
+                    link.Arguments = "--app=" + '"' + pageUrl + '"';
                     link.IconLocation = browser + ",0";
                 }
                 link.Save();
